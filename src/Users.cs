@@ -856,10 +856,10 @@ namespace ElriDor
 					{
 						// Every entry is read into infos[0], which is reused as scratch space; the
 						// names are collected in the list.
-						infos[0] = (LOCALGROUP_USERS_INFO_0)Marshal.PtrToStructure(tempbuff, typeof(LOCALGROUP_USERS_INFO_0));
-						tempbuff = tempbuff + Marshal.SizeOf(typeof(LOCALGROUP_USERS_INFO_0));
+						infos[0].GroupName = Marshal.PtrToStringUni(Marshal.ReadIntPtr(tempbuff));
+						tempbuff = tempbuff + IntPtr.Size;
 
-                        // Level 0 fills only the group name, so Description stays null here.
+                        // Level 0 entries hold only the group name pointer, so each is one pointer long.
                         GrouoInfoList.Add(infos[0].GroupName);
 					}
 					NetApiBufferFree(bufptr);
@@ -1078,10 +1078,10 @@ namespace ElriDor
 						}
 						else
 						{
-							int UAssetPrivilegesOffset = 0;
-							// The enumerated array is walked through a 32-bit offset taken from
-							// the pointer, so the address must fit in an int.
-							UAssetPrivilegesOffset = ptrSrid.ToInt32();
+							long UAssetPrivilegesOffset = 0;
+							// The enumerated array is walked through a 64-bit offset taken from
+							// the pointer, so any address fits.
+							UAssetPrivilegesOffset = ptrSrid.ToInt64();
 							
 							for (int i = 0; i < countOfRights; i++)
 							{
@@ -1089,7 +1089,7 @@ namespace ElriDor
 								// at UTF-16 text; the loop steps by the struct's marshalled size,
 								// not by string length.
 								LSA_UNICODE_STRING lsaUniStringRight = (LSA_UNICODE_STRING)Marshal.PtrToStructure(new IntPtr(UAssetPrivilegesOffset), typeof(LSA_UNICODE_STRING));
-								string tempRight = Marshal.PtrToStringAuto(lsaUniStringRight.Buffer);
+								string tempRight = Marshal.PtrToStringUni(lsaUniStringRight.Buffer);
 
 								privileges.Add(tempRight);
 								UAssetPrivilegesOffset += Marshal.SizeOf(lsaUniStringRight);

@@ -96,5 +96,36 @@ namespace ElriDor.Tests
 			Assert.True(users.LocalGroupAddMembers("crew", Environment.MachineName + "\\member2"));
 			Assert.False(users.LocalGroupAddMembers("nocrew", "member1"));
 		}
+
+		[Fact]
+		public void UserGetLocalGroupsListsTheUsersGroups()
+		{
+			Assert.True(users.UserAdd("joiner", "pw", ""));
+			Assert.True(users.UserAdd("loner", "pw", ""));
+			Assert.True(users.LocalGroupAdd("first", ""));
+			Assert.True(users.LocalGroupAdd("second", ""));
+			Assert.True(users.LocalGroupAddMembers("first", "joiner"));
+			Assert.True(users.LocalGroupAddMembers("second", "joiner"));
+
+			Assert.Equal(new[] { "first", "second" }, users.UserGetLocalGroups("joiner").OrderBy(g => g));
+			Assert.Empty(users.UserGetLocalGroups("loner"));
+			Assert.ThrowsAny<Exception>(() => users.UserGetLocalGroups("nobody"));
+		}
+
+		[Fact]
+		public void SetRightGetRightsAndDelRight()
+		{
+			Assert.True(users.UserAdd("runner", "pw", ""));
+			Assert.True(users.SetRight("runner", Users.LocalSecurityAuthorityRights.LogonAsService));
+			Assert.True(users.SetRight("runner", Users.LocalSecurityAuthorityRights.LogonAsBatchJob));
+			Assert.Equal(new[] { "SeBatchLogonRight", "SeServiceLogonRight" }, users.GetRights("runner").OrderBy(r => r));
+
+			Assert.True(users.DelRight("runner", Users.LocalSecurityAuthorityRights.LogonAsService));
+			Assert.Equal(new[] { "SeBatchLogonRight" }, users.GetRights("runner"));
+			Assert.False(users.DelRight("runner", Users.LocalSecurityAuthorityRights.LogonAsService));
+
+			Assert.Empty(users.GetRights("nobody"));
+			Assert.False(users.SetRight("nobody", Users.LocalSecurityAuthorityRights.LogonAsService));
+		}
 	}
 }
