@@ -466,11 +466,13 @@ unsigned LsaRemoveAccountRights(void *policy, unsigned char *sid, int allrights,
 	struct account *a = by_sid(sid);
 	if (!a)
 		return STATUS_OBJECT_NAME_NOT_FOUND;
-	for (int i = 0; allrights && i < a->rights.n; i++)
-		free(a->rights.v[i]);
-	if (allrights)
+	if (allrights) {
+		for (int i = 0; i < a->rights.n; i++)
+			free(a->rights.v[i]);
 		a->rights.n = 0;
-	for (int i = 0; !allrights && i < count; i++) {
+		return 0;
+	}
+	for (int i = 0; i < count; i++) {
 		int k = holds(a, &rights[i]);
 		if (k < 0)
 			return STATUS_OBJECT_NAME_NOT_FOUND;
