@@ -161,6 +161,13 @@ static void set_group(struct account *a, const LOCALGROUP_INFO_1 *g)
 	replace(&a->comment, g->comment);
 }
 
+static void clear_rights(struct account *a)
+{
+	for (int i = 0; i < a->rights.n; i++)
+		free(a->rights.v[i]);
+	a->rights.n = 0;
+}
+
 static int remove_account(const wch *name, int group)
 {
 	struct account *a = find_as(name, group);
@@ -173,8 +180,7 @@ static int remove_account(const wch *name, int group)
 			drop(&g->members, k);
 	}
 	drop(&accounts, at(&accounts, a));
-	for (int i = 0; i < a->rights.n; i++)
-		free(a->rights.v[i]);
+	clear_rights(a);
 	free(a->rights.v);
 	free(a->members.v);
 	free(a->name);
@@ -467,9 +473,7 @@ unsigned LsaRemoveAccountRights(void *policy, unsigned char *sid, int allrights,
 	if (!a)
 		return STATUS_OBJECT_NAME_NOT_FOUND;
 	if (allrights) {
-		for (int i = 0; i < a->rights.n; i++)
-			free(a->rights.v[i]);
-		a->rights.n = 0;
+		clear_rights(a);
 		return 0;
 	}
 	for (int i = 0; i < count; i++) {
