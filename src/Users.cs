@@ -733,16 +733,16 @@ namespace ElriDor
 		/// <param name="sDescription">具体设置备注</param>
 		public bool UserSetInfo(string UserName, string NewUserName = null, string UserPass = null, string sDescription = null)
 		{
-			// Every argument is dereferenced with ToString, so leaving out any of the optional
-			// parameters throws NullReferenceException before the API is called.
+			// An optional parameter left out keeps the account's name, or passes null so that the
+			// API leaves that field as it is.
 			USER_INFO_1 info = new USER_INFO_1();
 
-			info.sName = NewUserName.ToString();
-			info.sPass = UserPass.ToString();
+			info.sName = NewUserName ?? UserName;
+			info.sPass = UserPass;
 			info.PasswordAge = 0;
 			info.sPriv = USER_PRIV_USER;
 			info.sHomeDir = null;
-			info.sComment = sDescription.ToString();
+			info.sComment = sDescription;
 			// These are the same flags as in UserAdd, so setting info also resets the account to a
 			// normal user who cannot change the password and whose password never expires.
 			info.sFlags = UF_PASSWD_CANT_CHANGE | UF_DONT_EXPIRE_PASSWD;
@@ -836,9 +836,8 @@ namespace ElriDor
 
 			List<string> GrouoInfoList = new List<string>();
 
-			// Only 1024 bytes are asked for; if the user is in more groups than fit, entriesread
-			// can be less than totalentries and the remaining groups are not returned.
-			int Access_Buffer = 1024;
+			// -1 (MAX_PREFERRED_LENGTH) asks for a buffer that holds every group.
+			int Access_Buffer = -1;
 
 			// Flags is 0, so only groups the user belongs to directly are listed, not ones reached
 			// through nested global groups.
@@ -862,8 +861,8 @@ namespace ElriDor
                         // Level 0 entries hold only the group name pointer, so each is one pointer long.
                         GrouoInfoList.Add(infos[0].GroupName);
 					}
-					NetApiBufferFree(bufptr);
 				}
+				NetApiBufferFree(bufptr);
 			}
 
 			return GrouoInfoList;
@@ -978,10 +977,9 @@ namespace ElriDor
 			int resumehandle;
 			IntPtr bufptr;
 
-			// The return code is ignored; a failed call is only noticed through entriesread.
-			NetLocalGroupEnum(null, 1, out bufptr, -1, out entriesread, out totalentries, out resumehandle);
+			if (NetLocalGroupEnum(null, 1, out bufptr, -1, out entriesread, out totalentries, out resumehandle) != 0)
+				throw new Exception("列举本地组失败");
 
-			// Nothing frees bufptr in this method after the entries are read.
 			if (entriesread > 0)
 			{
 				LOCALGROUP_USERS_INFO_0[] infos = new LOCALGROUP_USERS_INFO_0[entriesread];
@@ -996,6 +994,7 @@ namespace ElriDor
 				}
 
 			}
+			NetApiBufferFree(bufptr);
 
 			return groups;
 		}
@@ -1102,9 +1101,8 @@ namespace ElriDor
 						// try still releases it.
 						LsaClose(policyHandle);
 					}
-					// The SID came from AllocHGlobal, yet it is released with FreeSid here, and
-					// the early returns above skip this release entirely.
-					FreeSid(sid);
+					// The SID came from AllocHGlobal; the early returns above skip this release.
+					Marshal.FreeHGlobal(sid);
 
 					return privileges;
 				}
@@ -1167,6 +1165,7 @@ namespace ElriDor
 						// The count of 1 must match the size of the privileges array; LSA creates
 						// the account entry if the SID had no rights yet.
 						uint ret = LsaAddAccountRights(policyHandle, sid, privileges, 1);
+						Marshal.FreeHGlobal(privileges[0].Buffer);
 						error = LsaNtStatusToWinError(ret);
 						if (error != 0)
 						{
@@ -1177,7 +1176,7 @@ namespace ElriDor
 					{
 						LsaClose(policyHandle);
 					}
-					FreeSid(sid);
+					Marshal.FreeHGlobal(sid);
 					return true;
 				}
 			}
@@ -1229,6 +1228,7 @@ namespace ElriDor
 						// With AllRights set to false, only the single named right is removed; if
 						// none remain, LSA removes the account from its database.
 						uint ret = LsaRemoveAccountRights(policyHandle, sid, false, privileges, 1);
+						Marshal.FreeHGlobal(privileges[0].Buffer);
 						error = LsaNtStatusToWinError(ret);
 
 						if (error != 0)
@@ -1245,7 +1245,7 @@ namespace ElriDor
 				{
 					return false;
 				}
-				FreeSid(sid);
+				Marshal.FreeHGlobal(sid);
 				return true;
 			}
 		}

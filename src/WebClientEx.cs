@@ -6,7 +6,7 @@ namespace ElriDor
     public class WebClientEx : WebClient
     {
 
-        public int Timeout { get; set; }
+        public int Timeout { get; set; } = 100000;
 
    
 

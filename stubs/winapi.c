@@ -74,6 +74,8 @@ static wch *wndup(const wch *s, size_t n)
 static void replace(wch **field, const wch *s)
 {
 	static const wch empty[1];
+	if (!s && *field)
+		return;	/* a null string in a set call leaves the field as it is */
 	free(*field);
 	*field = s ? wndup(s, wlen(s)) : wndup(empty, 0);
 }

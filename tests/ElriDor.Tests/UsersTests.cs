@@ -49,6 +49,11 @@ namespace ElriDor.Tests
 			Assert.Null(users.GetUserInfo("before"));
 			Assert.Equal("new", users.GetUserInfo("after").msg);
 			Assert.False(users.UserSetInfo("nobody", "x", "pw", "c"));
+
+			// 省略的可选参数保持原值
+			Assert.True(users.UserSetInfo("after"));
+			Assert.Equal("new", users.GetUserInfo("after").msg);
+			Assert.True(users.UserChangePassword("after", "pw2", "pw3"));
 		}
 
 		[Fact]

@@ -17,7 +17,7 @@ namespace ElriDor.Tests
 			listener.Start();
 			var server = Task.Run(() =>
 			{
-				for (int i = 0; i < 2; i++)
+				for (int i = 0; i < 3; i++)
 				{
 					var context = listener.GetContext();
 					if (context.Request.Url.AbsolutePath == "/slow")
@@ -33,6 +33,7 @@ namespace ElriDor.Tests
 				Assert.Equal("hello", client.DownloadString(prefix + "fast"));
 				var error = Assert.Throws<WebException>(() => client.DownloadString(prefix + "slow"));
 				Assert.Equal(WebExceptionStatus.Timeout, error.Status);
+				Assert.Equal("hello", new WebClientEx().DownloadString(prefix + "fast"));
 			}
 			finally
 			{
