@@ -16,13 +16,13 @@ namespace ElriDor
             btType = btOuterAsm.GetType("BtWindow.BtWindow");
         }
 
-        public object ShowWindows(string method, object[] paramertors)
+        public object ShowWindows(string method, object[] parameters)
         {
 
             System.Reflection.MethodInfo methodInfo = btType.GetMethod(method);
 
             // A null target means only static methods of the loaded type can be invoked.
-            object ret = methodInfo.Invoke(null, paramertors);
+            object ret = methodInfo.Invoke(null, parameters);
 
             // Processes pending window messages so forms opened by the call can update before
             // returning.

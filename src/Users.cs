@@ -98,7 +98,7 @@ namespace ElriDor
 
 
 		/// <summary>
-		/// 类定义对是弄成本地组
+		/// 该结构体定义本地组
 		/// 对应的C类型是LOCALGROUP_USERS_INFO_0
 		/// 该结构体包含用于本地组的组名和备注
 		/// </summary>
@@ -834,14 +834,14 @@ namespace ElriDor
 			int totalentries;
 			IntPtr bufptr;
 
-			List<string> GrouoInfoList = new List<string>();
+			List<string> groupNames = new List<string>();
 
 			// -1 (MAX_PREFERRED_LENGTH) asks for a buffer that holds every group.
-			int Access_Buffer = -1;
+			int prefmaxlen = -1;
 
 			// Flags is 0, so only groups the user belongs to directly are listed, not ones reached
 			// through nested global groups.
-			if (NetUserGetLocalGroups(null, UserName.ToString(), 0, 0, out bufptr, Access_Buffer, out entriesread, out totalentries) != 0)
+			if (NetUserGetLocalGroups(null, UserName.ToString(), 0, 0, out bufptr, prefmaxlen, out entriesread, out totalentries) != 0)
 			{
 				throw new Exception("读取用户所在本地组失败");
 			}
@@ -859,13 +859,13 @@ namespace ElriDor
 						tempbuff = tempbuff + IntPtr.Size;
 
                         // Level 0 entries hold only the group name pointer, so each is one pointer long.
-                        GrouoInfoList.Add(infos[0].GroupName);
+                        groupNames.Add(infos[0].GroupName);
 					}
 				}
 				NetApiBufferFree(bufptr);
 			}
 
-			return GrouoInfoList;
+			return groupNames;
 		}
 		#endregion
 
@@ -1039,7 +1039,7 @@ namespace ElriDor
 				// 使用特权的内部名称（例如 "SeDenyServiceLogonRight"）来查询和赋予权限
 				IntPtr policyHandle = IntPtr.Zero;
 
-				IntPtr ptrSrid = IntPtr.Zero;
+				IntPtr userRightsPtr = IntPtr.Zero;
 				int countOfRights = 0;
 
 				LSA_OBJECT_ATTRIBUTES objectAttributes = CreateLSAObject();
@@ -1057,9 +1057,9 @@ namespace ElriDor
 				{
 					try
 					{
-						// On success ptrSrid points to countOfRights consecutive
+						// On success userRightsPtr points to countOfRights consecutive
 						// LSA_UNICODE_STRING entries allocated by LSA.
-						uint ret = LsaEnumerateAccountRights(policyHandle, sid, out ptrSrid, out countOfRights);
+						uint ret = LsaEnumerateAccountRights(policyHandle, sid, out userRightsPtr, out countOfRights);
 						error = LsaNtStatusToWinError(ret);
 						if (error != 0)
 						{
@@ -1077,21 +1077,21 @@ namespace ElriDor
 						}
 						else
 						{
-							long UAssetPrivilegesOffset = 0;
+							long rightsOffset = 0;
 							// The enumerated array is walked through a 64-bit offset taken from
 							// the pointer, so any address fits.
-							UAssetPrivilegesOffset = ptrSrid.ToInt64();
+							rightsOffset = userRightsPtr.ToInt64();
 							
 							for (int i = 0; i < countOfRights; i++)
 							{
 								// Each array element is an LSA_UNICODE_STRING whose Buffer points
 								// at UTF-16 text; the loop steps by the struct's marshalled size,
 								// not by string length.
-								LSA_UNICODE_STRING lsaUniStringRight = (LSA_UNICODE_STRING)Marshal.PtrToStructure(new IntPtr(UAssetPrivilegesOffset), typeof(LSA_UNICODE_STRING));
+								LSA_UNICODE_STRING lsaUniStringRight = (LSA_UNICODE_STRING)Marshal.PtrToStructure(new IntPtr(rightsOffset), typeof(LSA_UNICODE_STRING));
 								string tempRight = Marshal.PtrToStringUni(lsaUniStringRight.Buffer);
 
 								privileges.Add(tempRight);
-								UAssetPrivilegesOffset += Marshal.SizeOf(lsaUniStringRight);
+								rightsOffset += Marshal.SizeOf(lsaUniStringRight);
 							} 
 						}
 					}
