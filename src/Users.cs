@@ -849,17 +849,12 @@ namespace ElriDor
 			{
 				if (entriesread > 0)
 				{
-					LOCALGROUP_USERS_INFO_0[] infos = new LOCALGROUP_USERS_INFO_0[entriesread];
 					IntPtr tempbuff = bufptr;
 					for (int i = 0; i < entriesread; i++)
 					{
-						// Every entry is read into infos[0], which is reused as scratch space; the
-						// names are collected in the list.
-						infos[0].GroupName = Marshal.PtrToStringUni(Marshal.ReadIntPtr(tempbuff));
+						// Level 0 entries hold only the group name pointer, so each is one pointer long.
+						groupNames.Add(Marshal.PtrToStringUni(Marshal.ReadIntPtr(tempbuff)));
 						tempbuff = tempbuff + IntPtr.Size;
-
-                        // Level 0 entries hold only the group name pointer, so each is one pointer long.
-                        groupNames.Add(infos[0].GroupName);
 					}
 				}
 				NetApiBufferFree(bufptr);
@@ -1010,7 +1005,6 @@ namespace ElriDor
 		{
 			IList<string> privileges = new List<string>();
 
-			String systemName = string.Empty;
 			Int64 error = 0;
 			IntPtr sid = IntPtr.Zero;
 			int sidLength = 0;
@@ -1077,10 +1071,9 @@ namespace ElriDor
 						}
 						else
 						{
-							long rightsOffset = 0;
 							// The enumerated array is walked through a 64-bit offset taken from
 							// the pointer, so any address fits.
-							rightsOffset = userRightsPtr.ToInt64();
+							long rightsOffset = userRightsPtr.ToInt64();
 							
 							for (int i = 0; i < countOfRights; i++)
 							{
@@ -1117,7 +1110,6 @@ namespace ElriDor
 		public bool SetRight(string accountName, string privilegeName)
 		{
 			Int64 error = 0;
-			String systemName = string.Empty;
 			IntPtr sid = IntPtr.Zero;
 			int sidLength = 0;
 			StringBuilder domainName = new StringBuilder();
@@ -1190,7 +1182,6 @@ namespace ElriDor
 		public bool DelRight(string accountName, string privilegeName)
 		{
 			Int64 error = 0;
-			String systemName = string.Empty;
 			IntPtr sid = IntPtr.Zero;
 			int sidLength = 0;
 			StringBuilder domainName = new StringBuilder();
